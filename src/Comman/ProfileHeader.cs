@@ -1,0 +1,62 @@
+using System;
+
+using Xamarin.Forms;
+using Dalvanex.Model;
+using System.Diagnostics.Contracts;
+using Dalvanex.HelperModel;
+
+namespace Dalvanex.Comman
+{
+    public partial class ProfileHeader : UserControlView.UserControl
+    {
+        private ModelUserLgoin Loguser;
+        public ProfileHeader()
+        {
+            InitializeComponent();
+           
+            getuserdetail();
+        }
+
+
+        async void getuserdetail()
+        {
+            if (Helper.LoguserDetail == null)
+            {
+
+                var Temp = await Helper.getuserdetail();
+                Helper.LoguserDetail = Temp;
+            }
+            LblUserName.Text = Helper.LoguserDetail.FirstName + " " + Helper.LoguserDetail.LastName;
+            LblCityName.Text = Helper.LoguserDetail.CityName + "," + Helper.LoguserDetail.StateName;
+        }
+
+        #region Event Handler
+
+
+        void GdBackTap_Tapped(object sender, System.EventArgs e)
+        {
+            if (this.Navigation.ModalStack.Count > 0)
+            {
+                Navigation.PopModalAsync(false);
+            }
+        }
+
+        void GdHome_Tapped(object sender, System.EventArgs e)
+        {
+            Navigation.PushModalAsync(new Dalvanex.ViewPage.Admin(),false);
+        }
+        #endregion
+
+        #region Property Definition
+
+        /// <summary>Wheather backIcon is shown</summary>
+        public bool BackDisplay 
+        { 
+            get { return BackSection.IsVisible; }
+            set { BackSection.IsVisible = value; }
+        }
+        #endregion
+
+        
+    }
+}

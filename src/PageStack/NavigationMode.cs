@@ -1,0 +1,8 @@
+namespace Dalvanex.PageStack
+{
+    public enum NavigationMode
+    {
+        Normal,
+        Back
+    }
+}

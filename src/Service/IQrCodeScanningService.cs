@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Dalvanex.Service
+{
+    public interface IQrCodeScanningService
+    {
+        Task<string> ScanAsync();
+    }
+}
