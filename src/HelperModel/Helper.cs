@@ -157,7 +157,7 @@ namespace Dalvanex.HelperModel
             else
                 return false;
         }
-        public static string Ws_MainUrl = "http://192.168.1.21:9114/api/";
+        public static string Ws_MainUrl = Environment.GetEnvironmentVariable("DALVANEX_API_URL") ?? "http://192.168.1.21:9114/api/";
         public static string WSState_all = Ws_MainUrl + "state/all";
         public static string WS_login = Ws_MainUrl + "user/login";
         public static string WSFb_login = Ws_MainUrl + "facebook/login";

@@ -74,8 +74,10 @@ namespace Dalvanex.ViewPage
                     resultdata.Message = (string)results.SelectToken("Message");
                     if(resultdata.Status)
                     {
-                        // Code holds the employee id from the response's Result object.
+                        // Code holds the employee id from the response's Result object, handed on to AddEmployee2.
                         string Code= (string)JToken.Parse(results.SelectToken("Result").ToString()).SelectToken("EmployeeConsumerId");
+                        var dicsendEmployee = new System.Collections.Generic.Dictionary<string, string> { { "EmployeeConsumerId", Code }, { "Action", "Add" } };
+                        await this.Navigation.PushModalAsync(new AddEmployee2(JsonConvert.SerializeObject(dicsendEmployee)), false);
                     }
                     else
                     {

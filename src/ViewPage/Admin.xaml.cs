@@ -181,6 +181,7 @@ namespace Dalvanex.ViewPage
                             // and before HomePage is pushed. If the server does not confirm, the
                             // local login stays.
                             await Helper.DeletefileAsync(Helper.userinfo);
+                            Helper.LoguserDetail = null;
                             await this.DisplayAlert(Helper.AppTitle, Default_Res.Message, Helper.Ok, Helper.Cancel);
                             // HomePage is pushed as a modal on top of the stack rather than
                             // replacing it.

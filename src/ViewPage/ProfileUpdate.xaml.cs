@@ -142,12 +142,12 @@ namespace Dalvanex.ViewPage
                 client.DefaultRequestHeaders.Add(Helper.VersionHeader, Helper.Version);
                 client.MaxResponseContentBufferSize = 50000000;
 
-                // FullName joins first and last name with no separator, e.g. "Ann" and "Lee" give
-                // "AnnLee". First() throws if no state matches Loguser.StateName, so nothing is
+                // FullName joins first and last name with a space, e.g. "Ann" and "Lee" give
+                // "Ann Lee". First() throws if no state matches Loguser.StateName, so nothing is
                 // sent until a state is picked. Null values such as an empty city field make
                 // ToString throw below.
                 var formvalue = new Dictionary<object, object> {
-                    {"FullName", Loguser.FirstName+Loguser.LastName},
+                    {"FullName", Loguser.FirstName+" "+Loguser.LastName},
                     {"Email", Loguser.Email},
                     { "City",TxtCity.Text },
                     { "StateId", StateResult.Where(s => s.Name.Equals(Loguser.StateName)).First().Id },

@@ -1,0 +1,6 @@
+namespace Dalvanex.Model
+{
+    public class JournalEntriesViewModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalvanex.Model
+{
+    public class Model_JoinBusiness
+    {
+        public string QRCode { get; set; }
+    }
+}
