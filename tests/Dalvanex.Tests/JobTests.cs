@@ -14,10 +14,14 @@ namespace Dalvanex.Tests
     /// <summary>One test for each job of the app, run from the page where a user starts it.</summary>
     public class JobTests : AppTest
     {
+        static ProfileHeader Header(ContentPage page)
+        {
+            return ((Layout<View>)page.Content).Children.OfType<ProfileHeader>().First();
+        }
+
         static Label HeaderName(ContentPage page)
         {
-            var header = ((Layout<View>)page.Content).Children.OfType<ProfileHeader>().First();
-            return header.FindByName<Label>("LblUserName");
+            return Header(page).FindByName<Label>("LblUserName");
         }
 
         [Fact]
@@ -79,8 +83,7 @@ namespace Dalvanex.Tests
             Click(profile, "btnDalvanex");
             var admin = await Showing<Admin>();
             await Until(() => HeaderName(admin).Text == "Frank Facebook");
-            var header = ((Layout<View>)admin.Content).Children.OfType<ProfileHeader>().First();
-            Assert.Equal("Albany,New York", header.FindByName<Label>("LblCityName").Text);
+            Assert.Equal("Albany,New York", Header(admin).FindByName<Label>("LblCityName").Text);
         }
 
         [Fact]
