@@ -11,7 +11,7 @@ namespace Dalvanex.Covnverter
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			double scale;
-			if (!double.TryParse(parameter as string, out scale))
+			if (!double.TryParse(parameter as string, NumberStyles.Float, CultureInfo.InvariantCulture, out scale))
 				scale = 1;
 
 			return (int)Math.Round(scale * (double)value);
@@ -20,7 +20,7 @@ namespace Dalvanex.Covnverter
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			double scale;
-			if (!double.TryParse(parameter as string, out scale))
+			if (!double.TryParse(parameter as string, NumberStyles.Float, CultureInfo.InvariantCulture, out scale))
 				scale = 1;
 			return (int)value / scale;
 		}

@@ -29,11 +29,17 @@ namespace Dalvanex.Renderer
             // Tap support is wired on layout rather than in the constructor, so a Tapped
             // subscriber added after construction is still seen.
             this.LayoutChanged += PrinolorGrid_LayoutChanged;
+            var pinchGesrecognize = new PinchGestureRecognizer();
+            pinchGesrecognize.PinchUpdated += PinchGesrecognize_PinchUpdated;
+            this.GestureRecognizers.Add(pinchGesrecognize);
         }
+
+        /// <summary>The recognizer that raises Tapped, once a layout pass has added it.</summary>
+        TapGestureRecognizer addedTap;
 
         void PrinolorGrid_LayoutChanged(object sender, EventArgs e)
         {
-            // No recognizer is added while Tapped has no subscribers.
+            // No recognizer is added while Tapped has no subscribers, and only one is ever added.
             if (Tapped != null)
             {
                 var tapCount = new TapGestureRecognizer();
@@ -41,16 +47,14 @@ namespace Dalvanex.Renderer
                 {
                     foreach (var item in this.GestureRecognizers)
                     {
-                        if (item == new TapGestureRecognizer())
+                        if (item == addedTap)
                         {
-                            this.GestureRecognizers.Remove(tapCount);
+                            return;
                         }
                     }
                 }
-                else
-                {
-                    tapCount.Tapped += OnGdTapped;
-                }
+                tapCount.Tapped += OnGdTapped;
+                addedTap = tapCount;
                 this.GestureRecognizers.Add(tapCount);
             }
         }

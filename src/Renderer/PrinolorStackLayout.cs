@@ -18,6 +18,12 @@ namespace Dalvanex.Renderer
             // Spacing is zeroed so children sit flush. Setting Spacing after construction restores
             // gaps.
             this.Spacing = 0;
+            var tapGesRecongnize = new TapGestureRecognizer();
+            tapGesRecongnize.Tapped += OnGdTapped;
+            this.GestureRecognizers.Add(tapGesRecongnize);
+            var pinchGesrecognize = new PinchGestureRecognizer();
+            pinchGesrecognize.PinchUpdated += PinchGesrecognize_PinchUpdated;
+            this.GestureRecognizers.Add(pinchGesrecognize);
         }
 
         void TapGesRecongnize_Tapped(object sender, EventArgs e)

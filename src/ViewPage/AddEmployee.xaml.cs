@@ -22,7 +22,7 @@ namespace Dalvanex.ViewPage
         {
             InitializeComponent();
             // Runs without being awaited, so Loguser stays null until the call finishes; a verify
-            // started before then fails on Loguser.Token.
+            // started before then loads it itself.
             getuserdetail();
         }
         private async void getuserdetail()
@@ -49,6 +49,7 @@ namespace Dalvanex.ViewPage
         {
             // Each verify builds a new client and sets the auth, security key, version and user
             // token headers on it.
+            if (Loguser == null) Loguser = await Helper.getuserdetail();
             client = new HttpClient();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Helper.AuthorizationHeader, Helper.Authorization);
             client.DefaultRequestHeaders.Add(Helper.SecurityKeyHeader, Helper.SecurityKey);

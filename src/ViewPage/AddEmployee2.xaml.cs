@@ -89,6 +89,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
             return null;
         }
@@ -145,6 +146,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 

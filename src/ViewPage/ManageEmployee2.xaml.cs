@@ -61,15 +61,15 @@ namespace Dalvanex.ViewPage
             client.DefaultRequestHeaders.Add(Helper.VersionHeader, Helper.Version);
             client.DefaultRequestHeaders.Add(Helper.Token, Loguser.Token);
 
-            // The response buffer is capped at 50,000,000 bytes. A larger reply throws and lands
-            // in the catch.
+            // The response buffer is capped at 50,000,000 bytes. A larger reply throws and is
+            // shown by the catch.
             client.MaxResponseContentBufferSize = 50000000;
 
             try
             {
                 // The path segments go in a fixed order: business, page size, page number, sort
-                // key. For example, business 7 gives ".../7/10/1/name". Only the first page of 10
-                // is requested.
+                // key. For example, business 7 gives ".../7/10/1/name". A full page of 10 is
+                // followed by a request for the next page.
                 string WS_ByuserIdandbusinessId_employee = Helper.WS_ByuserIdandbusinessId_employee + "/" + BusinessId + "/" + pagesize + "/" + PageNumber + "/" + orderBy;
                 HttpResponseMessage response = await client.GetAsync(new Uri(WS_ByuserIdandbusinessId_employee));
 
@@ -82,7 +82,7 @@ namespace Dalvanex.ViewPage
                     JToken jresult = JToken.Parse(responsestring);
                     Model_Default Default_Res = new Model_Default();
                     // These explicit casts throw if Status or StatusCode is missing or null. The
-                    // catch below absorbs that, so no alert is shown.
+                    // catch below shows that.
                     Default_Res.Status = (bool)jresult.SelectToken("Status");
                     Default_Res.StatusCode = (int)jresult.SelectToken("StatusCode");
                     Default_Res.Message = (string)jresult.SelectToken("Message");
@@ -90,14 +90,19 @@ namespace Dalvanex.ViewPage
                     {
                         JToken jtokenResult = JToken.Parse(jresult.SelectToken("Result").ToString());
 
-                        // This assigns a new collection instead of filling the old one. Edit_tap
-                        // and Delete_tap search this field, so they only see entries from the
-                        // latest load.
-                        EmployeeColletion = JsonConvert.DeserializeObject<ObservableCollection<Model_Employee>>(jtokenResult.SelectToken("Items").ToString());
+                        // Each page's entries are added to the one collection that Edit_tap and
+                        // Delete_tap search.
+                        var PageItems = JsonConvert.DeserializeObject<ObservableCollection<Model_Employee>>(jtokenResult.SelectToken("Items").ToString());
+                        foreach (var Employee in PageItems) EmployeeColletion.Add(Employee);
 
-                        // ItemsSource is pointed at the new instance so that later Remove calls on
-                        // EmployeeColletion update the visible list.
+                        // ItemsSource is pointed at EmployeeColletion so that later Add and Remove
+                        // calls on it update the visible list.
                         LstEmployee.ItemsSource = EmployeeColletion;
+                        if (PageItems.Count == pagesize)
+                        {
+                            PageNumber++;
+                            await GetEmployeeList();
+                        }
 
                         // The early return on success skips the alert below.
                         return;
@@ -109,14 +114,14 @@ namespace Dalvanex.ViewPage
                 {
                     string responsestring = await response.Content.ReadAsStringAsync();
                     // An error body is read as Model_Default, and its Message is shown as is. A
-                    // body that is not that JSON ends in the empty catch.
+                    // body that is not that JSON ends in the catch, which shows the error.
                     Model_Default responseresult = JsonConvert.DeserializeObject<Model_Default>(responsestring);
                     await DisplayAlert(Helper.AppTitle, responseresult.Message, Helper.Ok, Helper.Cancel);
                 }
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 
@@ -135,12 +140,12 @@ namespace Dalvanex.ViewPage
                 string WS_particularemployee_employee = Helper.WS_particularemployee_employee + "/" + EmployeeID;
                 HttpResponseMessage response = await client.GetAsync(new Uri(WS_particularemployee_employee));
 
-                Helper.PrintLog(Helper.WS_mybusiness, Helper.EncodeContentType);
+                Helper.PrintLog(WS_particularemployee_employee, Helper.EncodeContentType);
 
                 if (response.IsSuccessStatusCode)
                 {
                     string responsestring = await response.Content.ReadAsStringAsync();
-                    Helper.PrintLog(responsestring, Helper.WS_mybusiness, "Response");
+                    Helper.PrintLog(responsestring, WS_particularemployee_employee, "Response");
                     JToken jresult = JToken.Parse(responsestring);
                     Model_Default Default_Res = new Model_Default();
                     Default_Res.Status = (bool)jresult.SelectToken("Status");
@@ -163,7 +168,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 
@@ -219,11 +224,11 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 
-        private async Task DeleteEmployee(int EmployeeId)
+        private async Task<bool> DeleteEmployee(int EmployeeId)
         {
             client = new HttpClient();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Helper.AuthorizationHeader, Helper.Authorization);
@@ -254,6 +259,7 @@ namespace Dalvanex.ViewPage
                     if (Default_Res.Status == Helper.SuccesStatus)
                     {
                         await DisplayAlert(Helper.AppTitle, Default_Res.Message, Helper.Ok, Helper.Cancel);
+                        return true;
                     }
                     else
                         await DisplayAlert(Helper.AppTitle, Default_Res.Message, Helper.Ok, Helper.Cancel);
@@ -267,8 +273,9 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
+            return false;
         }
 
         private void GdBackTap_Tapped(object sender, EventArgs e)
@@ -317,10 +324,9 @@ namespace Dalvanex.ViewPage
             bool answer = await DisplayAlert(Helper.AppTitle, "Are you sure want to delete your access for " + SelEmployee.EmployeeName + "'s access for " + SelEmployee.BusinessName + "?", "Yes", "Cancel");
             if (answer)
             {
-                // The entry is removed after DeleteEmployee returns, whatever the server replied.
-                // DeleteEmployee does not report success back to this method.
-                await DeleteEmployee(Convert.ToInt32(selEmpl));
-                ((ObservableCollection<Model_Employee>)EmployeeColletion).Remove(EmployeeColletion.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First());
+                // The entry is removed only when DeleteEmployee reports that the server deleted it.
+                if (await DeleteEmployee(Convert.ToInt32(selEmpl)))
+                    ((ObservableCollection<Model_Employee>)EmployeeColletion).Remove(EmployeeColletion.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First());
             }
         }
     }

@@ -72,6 +72,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 

@@ -78,6 +78,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 
@@ -116,6 +117,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
             return false;
         }

@@ -85,6 +85,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
+                await this.DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 

@@ -24,17 +24,17 @@ namespace Dalvanex.ViewPage
         HttpClient client;
         ModelUserLgoin Loguser;
         /// <summary>
-        /// Overwritten from TxtCredit when the page loads, and then by every plus or minus tap.
+        /// Overwritten from TxtCredit when the page loads, and then by every change of the count.
         /// LoyaltySubmit sends this value, not CreDitCurrentVal.
         /// </summary>
         int NoOfCredit = 10;
         /// <summary>
-        /// The counter always starts at 1 and is not reset when a new code is verified.
+        /// The counter starts at 1 and goes back to 1 when a code that allows one credit is verified.
         /// </summary>
         int CreDitCurrentVal = 1;
         /// <summary>
-        /// Gates plus, minus and submit. Only a successful scan response sets it true; a rejected
-        /// or failed check sets it false.
+        /// Gates plus, minus and submit. Only a successful scan response sets it true; a rejected,
+        /// failed or cancelled check sets it false.
         /// </summary>
         bool QrVerify;
         public ScanLoyaltyRewards()
@@ -42,8 +42,7 @@ namespace Dalvanex.ViewPage
             InitializeComponent();
             TxtQRCode.Unfocused +=TxtQRCode_Unfocused;
             // Fire-and-forget: the constructor returns before Loguser is loaded. A scan before
-            // then reaches Loguser.Token while Loguser is still null. That exception is swallowed
-            // in LoyaltyScan, so QrVerify stays unchanged.
+            // then loads it itself in LoyaltyScan.
             getuserdetail();
         }
         async void getuserdetail()
@@ -110,7 +109,7 @@ namespace Dalvanex.ViewPage
             if (QrVerify==true)
             {
                 await LoyaltySubmit();
-                // The page closes even when the claim fails, because LoyaltySubmit handles its own
+                // The page closes even when the claim fails, because LoyaltySubmit shows its own
                 // errors and never throws.
                 await Navigation.PopModalAsync(false);
             }
@@ -123,6 +122,7 @@ namespace Dalvanex.ViewPage
         {
             try
             {
+                if (Loguser == null) Loguser = await Helper.getuserdetail();
                 client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Helper.AuthorizationHeader, Helper.Authorization);
                 client.DefaultRequestHeaders.Add(Helper.SecurityKeyHeader, Helper.SecurityKey);
@@ -154,7 +154,7 @@ namespace Dalvanex.ViewPage
                         var ResponseResult = JToken.Parse(resp);
                         Model_Default Default_Res = new Model_Default();
                         // These explicit casts throw if a field is missing or null. The inner
-                        // catch then drops the response without changing QrVerify.
+                        // catch then drops the response and clears QrVerify.
                         Default_Res.Status = (bool)ResponseResult.SelectToken("Status");
                         Default_Res.StatusCode = (int)ResponseResult.SelectToken("StatusCode");
                         Default_Res.Message = (string)ResponseResult.SelectToken("Message");
@@ -163,7 +163,7 @@ namespace Dalvanex.ViewPage
                         {
                             var Tester_Detail = JsonConvert.DeserializeObject<Model_Scan_Layout>(ResponseResult.SelectToken("Result").ToString());
                             // When multiple credits are not allowed, plus and minus are disabled
-                            // and dimmed. The current count is left as it is.
+                            // and dimmed, and the count goes back to one.
                             if(Tester_Detail.AllowMultipleCredit == true)
                             {
                                 GdPlush.IsEnabled = true;
@@ -177,6 +177,9 @@ namespace Dalvanex.ViewPage
                                 GdMinus.IsEnabled = false;
                                 GdMinus.Opacity = 0.5;
                                 GdPlush.Opacity = 0.5;
+                                CreDitCurrentVal = 1;
+                                TxtCredit.Text = Convert.ToString(CreDitCurrentVal);
+                                NoOfCredit = CreDitCurrentVal;
                             }
                             // Colours the submit button to show that it is now usable.
                             BtnSubmit.BackgroundColor= Color.FromHex("#FF176A9A");
@@ -203,12 +206,12 @@ namespace Dalvanex.ViewPage
                 }
                 catch(Exception ex)
                 {
-                    
+                    QrVerify = false;
                 }
             }
             catch (Exception ex)
             {
-               
+                QrVerify = false;
             }
         }
         private async Task LoyaltySubmit()
@@ -266,12 +269,12 @@ namespace Dalvanex.ViewPage
                 }
                 catch (Exception ex)
                 {
-
+                    await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
                 }
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
     }
