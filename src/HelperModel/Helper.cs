@@ -53,7 +53,7 @@ namespace Dalvanex.HelperModel
             }
             catch (Exception error)
             {
-
+                throw;
             }
         }
         public async static Task CreateFileAsync(string FolderName, string FileName, string Data)

@@ -64,7 +64,7 @@ namespace Dalvanex.ViewPage
                     var RestultToken = JToken.Parse(result);
                     var Default_Res = new Model_Default();
                     // These casts throw if the field is missing or null. The exception is caught
-                    // below, and the grids keep their current visibility.
+                    // and shown below, and the grids keep their current visibility.
                     Default_Res.Status = (bool)RestultToken.SelectToken("Status");
                     Default_Res.StatusCode = (int)RestultToken.SelectToken("StatusCode");
                     Default_Res.Message = (string)RestultToken.SelectToken("Message");
@@ -111,8 +111,9 @@ namespace Dalvanex.ViewPage
                     return;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await this.DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 
@@ -150,6 +151,7 @@ namespace Dalvanex.ViewPage
            var IsYesNo = await DisplayAlert(Helper.AppTitle, "Are you sure want to Logout?", "Yes", "Cancel");
             if (IsYesNo)
             {
+                if (Loguser == null) Loguser = await Helper.getuserdetail();
                 client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Helper.AuthorizationHeader, Helper.Authorization);
                 client.DefaultRequestHeaders.Add(Helper.SecurityKeyHeader, Helper.SecurityKey);
@@ -201,8 +203,9 @@ namespace Dalvanex.ViewPage
                         return;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await this.DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
                 }
             }
 

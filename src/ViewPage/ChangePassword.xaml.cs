@@ -75,8 +75,9 @@ namespace Dalvanex.ViewPage
                     return;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await this.DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
     }

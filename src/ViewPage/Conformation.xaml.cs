@@ -28,8 +28,8 @@ namespace Dalvanex.ViewPage
 
         /// <summary>
         /// Runs unawaited from the constructor, so Loguser stays null until the stored details
-        /// finish loading. Both button handlers read Loguser.Email and need that load to have
-        /// completed.
+        /// finish loading. Both button handlers read Loguser.Email and load it themselves when
+        /// tapped before then.
         /// </summary>
         async void getuserdetail()
         {
@@ -37,13 +37,13 @@ namespace Dalvanex.ViewPage
         }
         async void BtnResend_Click(object sender, EventArgs e)
         {
-
+            if (Loguser == null) Loguser = await Helper.getuserdetail();
             client = new HttpClient();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Helper.AuthorizationHeader, Helper.Authorization);
             client.DefaultRequestHeaders.Add(Helper.SecurityKeyHeader, Helper.SecurityKey);
             client.DefaultRequestHeaders.Add(Helper.VersionHeader, Helper.Version);
             // The limit is 50,000,000 bytes, about 47.7 MiB. A larger response body throws, and
-            // the catch below takes it.
+            // the catch below shows it.
             client.MaxResponseContentBufferSize = 50000000;
             Dictionary<object, object> requestContent = new Dictionary<object, object>()
                                 {
@@ -64,7 +64,7 @@ namespace Dalvanex.ViewPage
                     var jsonResponse = JToken.Parse(serverresponse);
                     Model_Default Default_Res = new Model_Default();
                     // The explicit casts throw if Status or StatusCode is missing from the
-                    // response. That exception ends in the empty catch with no alert.
+                    // response. That exception ends in the catch, which shows it.
                     Default_Res.Status = (bool)jsonResponse.SelectToken("Status");
                     Default_Res.StatusCode = (int)jsonResponse.SelectToken("StatusCode");
                     Default_Res.Message = (string)jsonResponse.SelectToken("Message");
@@ -84,13 +84,14 @@ namespace Dalvanex.ViewPage
                 {
                     var serverresponse = await response.Content.ReadAsStringAsync();
                     // A non-success body must still be JSON shaped like Model_Default. Anything
-                    // else throws into the catch, and no alert is shown.
+                    // else throws into the catch, which shows it.
                     Model_Default Default_Res1 = JsonConvert.DeserializeObject<Model_Default>(serverresponse);
                     await DisplayAlert(Helper.AppTitle, Default_Res1.Message, Helper.Ok, Helper.Cancel);
                 }
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 
@@ -98,6 +99,7 @@ namespace Dalvanex.ViewPage
         {
             try
             {
+                if (Loguser == null) Loguser = await Helper.getuserdetail();
                 client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Helper.AuthorizationHeader, Helper.Authorization);
                 client.DefaultRequestHeaders.Add(Helper.SecurityKeyHeader, Helper.SecurityKey);
@@ -163,12 +165,14 @@ namespace Dalvanex.ViewPage
                 catch (Exception exR)
                 {
 
-                    // Request or parsing failures end here silently. The user sees no message.
+                    // Request or parsing failures end here, and the user sees their message.
+                    await DisplayAlert(Helper.AppTitle, exR.Message, Helper.Ok);
                     return;
                 }
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
     }

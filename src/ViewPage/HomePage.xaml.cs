@@ -53,12 +53,12 @@ namespace Dalvanex.ViewPage
                 client.DefaultRequestHeaders.Add(Helper.SecurityKeyHeader, Helper.SecurityKey);
                 client.DefaultRequestHeaders.Add(Helper.VersionHeader, Helper.Version);
                 client.MaxResponseContentBufferSize = 50000000;
-                // If an entry's Text is null, ToString throws below. That lands in the catch, and
-                // no request or alert follows.
+                // An entry left empty (null Text) is sent as an empty string, and the server's
+                // Message reports the result.
                 Dictionary<object, object> requestContent = new Dictionary<object, object>()
                                 {
-                                    { "Email", Txtusername.Text },
-                                    { "Password", txtpass.Text }
+                                    { "Email", Txtusername.Text ?? string.Empty },
+                                    { "Password", txtpass.Text ?? string.Empty }
                                 };
                 // convert dictionary to string
                 string httpBody = string.Join("&", requestContent.Select(nv => nv.Key + "=" + WebUtility.UrlEncode(nv.Value.ToString())));
@@ -84,7 +84,7 @@ namespace Dalvanex.ViewPage
                         {
                              var UserResult = JsonConvert.DeserializeObject<ModelUserLgoin>(jsonResponse.SelectToken("Result").ToString());
                             // GetValues throws if the response has no Token header. The inner
-                            // catch then returns, and nothing is saved or shown.
+                            // catch then shows that, and nothing is saved.
                             UserResult.Token=response.Headers.GetValues("Token").FirstOrDefault();
 
                             // The result is re-serialized so the saved userinfo file includes the
@@ -121,11 +121,13 @@ namespace Dalvanex.ViewPage
                 }
                 catch (Exception exR)
                 {
+                    await DisplayAlert(Helper.AppTitle, exR.Message, Helper.Ok);
                     return;
                 }
             }
             catch (Exception ex)
             {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 

@@ -49,8 +49,8 @@ namespace Dalvanex.ViewPage
         }
 
         /// <summary>
-        /// Loads the signed-in user, then fills StatePicker with state names in server order. Every
-        /// failure is swallowed, leaving the picker empty and Loguser possibly null.
+        /// Loads the signed-in user, then fills StatePicker with state names in server order. A
+        /// failure is shown, leaving the picker empty and Loguser possibly null.
         /// </summary>
         async void getListCity()
         {
@@ -99,7 +99,7 @@ namespace Dalvanex.ViewPage
                     else
                     {
                         // A non-success body must still be JSON with a Message field; anything
-                        // else throws and is swallowed by the catch below.
+                        // else throws and is shown by the catch below.
                         var Result = await response.Content.ReadAsStringAsync();
                         var _Model_Default = JsonConvert.DeserializeObject<Model_Default>(Result);
                         await this.DisplayAlert(Helper.AppTitle, _Model_Default.Message, Helper.Ok, Helper.Cancel);
@@ -107,11 +107,12 @@ namespace Dalvanex.ViewPage
                 }
                 catch (Exception exp)
                 {
+                    await this.DisplayAlert(Helper.AppTitle, exp.Message, Helper.Ok);
                 }
             }
             catch (Exception e)
             {
-
+                await this.DisplayAlert(Helper.AppTitle, e.Message, Helper.Ok);
             }
         }
 
@@ -144,12 +145,12 @@ namespace Dalvanex.ViewPage
 
                 // FullName joins first and last name with a space, e.g. "Ann" and "Lee" give
                 // "Ann Lee". First() throws if no state matches Loguser.StateName, so nothing is
-                // sent until a state is picked. Null values such as an empty city field make
-                // ToString throw below.
+                // sent until a state is picked, and the catch shows why. An empty city field is
+                // sent as an empty string.
                 var formvalue = new Dictionary<object, object> {
                     {"FullName", Loguser.FirstName+" "+Loguser.LastName},
                     {"Email", Loguser.Email},
-                    { "City",TxtCity.Text },
+                    { "City",TxtCity.Text ?? string.Empty },
                     { "StateId", StateResult.Where(s => s.Name.Equals(Loguser.StateName)).First().Id },
                     {"SignUpType", UserType},
                 };
@@ -204,11 +205,12 @@ namespace Dalvanex.ViewPage
                 }
                 catch (Exception exp)
                 {
+                    await this.DisplayAlert(Helper.AppTitle, exp.Message, Helper.Ok);
                 }
             }
             catch (Exception ex)
             {
-
+                await this.DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
     }

@@ -58,12 +58,12 @@ namespace Dalvanex.ViewPage
                 else
                 {
                     Param.Add("Email", Googleuserprofile.email);
-                    Param.Add("FirstName", Googleuserprofile.given_name);
+                    Param.Add("FirstName", Googleuserprofile.given_name ?? string.Empty);
                     Param.Add("Gender", Googleuserprofile.Gender != null ? Googleuserprofile.Gender : string.Empty);
                     Param.Add("Id", Googleuserprofile.id);
-                    Param.Add("ImageUrl", Googleuserprofile.picture);
-                    Param.Add("LastName", Googleuserprofile.family_name);
-                    Param.Add("Name", Googleuserprofile.name);
+                    Param.Add("ImageUrl", Googleuserprofile.picture ?? string.Empty);
+                    Param.Add("LastName", Googleuserprofile.family_name ?? string.Empty);
+                    Param.Add("Name", Googleuserprofile.name ?? string.Empty);
 
                 }
                 var httpBody = string.Join("&", Param.Select(nv => nv.Key + "=" + WebUtility.UrlEncode(nv.Value.ToString())));
@@ -134,11 +134,19 @@ namespace Dalvanex.ViewPage
                         await DisplayAlert(Helper.AppTitle, Default_Res.Message, Helper.Ok, Helper.Cancel);
                     }
                 }
-                catch (Exception) { }
+                catch (Exception exR)
+                {
+                    await DisplayAlert(Helper.AppTitle, exR.Message, Helper.Ok);
+                    return false;
+                }
 
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                await DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
+                return false;
+            }
             return true;
 
         }
