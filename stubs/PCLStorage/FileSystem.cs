@@ -110,9 +110,10 @@ namespace PCLStorage
             return Task.CompletedTask;
         }
 
+        /// <summary>Read off the caller's thread, as a phone's storage is, so the text comes after the caller's await returns.</summary>
         public Task<string> ReadAllTextAsync()
         {
-            return Task.FromResult(File.ReadAllText(path));
+            return Task.Run(() => File.ReadAllText(path));
         }
 
         public Task DeleteAsync()

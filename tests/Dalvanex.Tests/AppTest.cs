@@ -43,27 +43,41 @@ namespace Dalvanex.Tests
 
         public async Task InitializeAsync()
         {
-            service = WebApi.Program.Build(new[] { "--urls", ApiUrl.Replace("/api/", "") });
-            await service.StartAsync();
+            await StartService();
             if (File.Exists(UserInfoFile))
                 File.Delete(UserInfoFile);
-            Helper.LoguserDetail = null;
             Environment.SetEnvironmentVariable("DALVANEX_SCAN", null);
         }
 
         public async Task DisposeAsync()
         {
             Phone?.Stop();
+            if (service != null)
+                await StopService();
+        }
+
+        /// <summary>Starts the service, freshly seeded.</summary>
+        protected async Task StartService()
+        {
+            service = WebApi.Program.Build(new[] { "--urls", ApiUrl.Replace("/api/", "") });
+            await service.StartAsync();
+        }
+
+        /// <summary>Takes the service off the network, as when the phone has no connection.</summary>
+        protected async Task StopService()
+        {
             await service.StopAsync();
             await service.DisposeAsync();
+            service = null;
         }
 
         protected static bool LoginStored => File.Exists(UserInfoFile);
 
-        /// <summary>Opens the app and waits for the page of type T.</summary>
+        /// <summary>Opens the app, as a new process with nothing in memory, and waits for the page of type T.</summary>
         protected Task<T> Open<T>() where T : Page
         {
             Phone?.Stop();
+            Helper.LoguserDetail = null;
             Phone = PhoneHost.Start();
             return Showing<T>();
         }

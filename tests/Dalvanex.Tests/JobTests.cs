@@ -40,6 +40,11 @@ namespace Dalvanex.Tests
             Assert.True(Find<View>(home, "GdEmailLog").IsVisible);
             Type(home, "Txtusername", "cashier@example.com");
             Type(home, "txtpass", "cashier123");
+            await StopService();
+            Click(home, "btnDalvanex");
+            await AlertShown("Connection refused");
+            Assert.False(LoginStored);
+            await StartService();
             Click(home, "btnDalvanex");
             var admin = await Showing<Admin>();
             Assert.True(LoginStored);
@@ -64,6 +69,13 @@ namespace Dalvanex.Tests
         public async Task GoogleSignIn_OfAConfirmedUserOpensAdmin()
         {
             var home = await Open<HomePage>();
+            await StopService();
+            Tap(home, "GdGoogle");
+            await AlertShown("Connection refused");
+            Assert.False(LoginStored);
+            await StartService();
+            // The phone's Google account has no picture.
+            home = await Open<HomePage>();
             Tap(home, "GdGoogle");
             var admin = await Showing<Admin>();
             await Until(() => HeaderName(admin).Text == "Gina Google");
@@ -78,6 +90,9 @@ namespace Dalvanex.Tests
             var profile = await Showing<ProfileUpdate>();
             var states = Find<Picker>(profile, "StatePicker");
             await Until(() => states.Items.Count == 4);
+            Click(profile, "btnDalvanex");
+            await Until(() => Alerts.Count == 1);
+            Assert.IsType<ProfileUpdate>(Phone.Showing);
             Pick(profile, "StatePicker", "New York");
             Type(profile, "TxtCity", "Albany");
             Click(profile, "btnDalvanex");
@@ -161,16 +176,29 @@ namespace Dalvanex.Tests
             await Until(() => Find<Button>(scan, "BtnSubmit").BackgroundColor == Color.FromHex("#FF176A9A"));
             Click(scan, "BtnSubmit");
             await AlertShown("1 credit(s) added for Cathy Customer at Corner Coffee. Balance: 4 credit(s).");
+            await Showing<Admin>();
+
+            Tap(admin, "GdCashierScanLoyalty");
+            scan = await Showing<ScanLoyaltyRewards>();
+            Type(scan, "TxtQRCode", "CUST-1001");
+            await Until(() => Find<Button>(scan, "BtnSubmit").BackgroundColor == Color.FromHex("#FF176A9A"));
+            await StopService();
+            Click(scan, "BtnSubmit");
+            // One from the submit, then one from Admin's role menu as the page closes.
+            await Until(() => Alerts.Count(a => a.Contains("Connection refused")) == 2);
         }
 
         [Fact]
         public async Task AddEmployee_VerifiesTheJoinCodeAndSavesTheEmployee()
         {
             var admin = await OpenAs<Admin>("admin@example.com", "admin123");
-            Tap(admin, "GdAddEmployee");
-            var add = await Showing<AddEmployee>();
-            Type(add, "TxtQRCode", "JOIN-NORA-1003");
-            Click(add, "BtnGo");
+            // The code is typed and Go tapped as the page opens, before its stored login has loaded.
+            Phone.Run(() =>
+            {
+                Tap(admin, "GdAddEmployee");
+                Type((Page)Phone.Showing, "TxtQRCode", "JOIN-NORA-1003");
+                Click((Page)Phone.Showing, "BtnGo");
+            });
             var form = await Showing<AddEmployee2>();
             await Until(() => Find<Picker>(form, "RolePicker").Items.Count == 2);
             Pick(form, "BusinessPicker", "Book Nook");
@@ -203,7 +231,7 @@ namespace Dalvanex.Tests
             await Until(() => Rows(list).Count == 2);
             Phone.Run(() => list.NotifyRowTapped(0, null));
             var page = await Showing<ManageEmployee2>();
-            Assert.Equal("Ann Admin's Employees:", Find<Label>(page, "LblUserEmployee").Text);
+            await Until(() => Find<Label>(page, "LblUserEmployee").Text == "Ann Admin's Employees:");
             var employees = Find<ListView>(page, "LstEmployee");
             await Until(() => Rows(employees).Count == 2);
             var carl = (ViewCell)Rows(employees)[1];
@@ -229,6 +257,20 @@ namespace Dalvanex.Tests
             Assert.Single(answer["Result"]["Items"]);
             Tap(page, "GdBackTap");
             await Showing<ManageEmployees>();
+            await StopService();
+            Phone.Run(() => list.NotifyRowTapped(0, null));
+            await Showing<ManageEmployee2>();
+            await AlertShown("Connection refused");
+
+            // Bee Bakery has eleven employees, more than one page of ten.
+            await StartService();
+            admin = await OpenAs<Admin>("bea@example.com", "bea123");
+            Tap(admin, "GdMangeEmployee");
+            list = Find<ListView>(await Showing<ManageEmployees>(), "LstBusiness");
+            await Until(() => Rows(list).Count == 1);
+            Phone.Run(() => list.NotifyRowTapped(0, null));
+            employees = Find<ListView>(await Showing<ManageEmployee2>(), "LstEmployee");
+            await Until(() => Rows(employees).Count == 11);
         }
 
         [Fact]

@@ -57,6 +57,11 @@ namespace Dalvanex.Tests
             Tap(scan, "GdMinus");
             Assert.Equal("1", Find<Entry>(scan, "TxtCredit").Text);
             Assert.True(Find<View>(scan, "GdPlush").IsEnabled);
+
+            // A scan cancelled after that leaves no verified code.
+            Tap(scan, "GdQrScan");
+            Click(scan, "BtnSubmit");
+            await Until(() => Alerts.Count(a => a.Contains("Please scan QR code")) == 5);
         }
 
         [Fact]
