@@ -170,7 +170,8 @@ namespace Phone
 
     /// <summary>
     /// The app's main thread: what it runs, and what the app's awaits continue with, runs on the
-    /// thread pool; an exception that nothing catches is written out as the phone's crash report.
+    /// thread pool one at a time, as on one thread; an exception that nothing catches is written
+    /// out as the phone's crash report.
     /// </summary>
     class MainThread : SynchronizationContext
     {
@@ -183,19 +184,22 @@ namespace Phone
 
         public override void Send(SendOrPostCallback callback, object state)
         {
-            var previous = Current;
-            SetSynchronizationContext(this);
-            try
+            lock (this)
             {
-                callback(state);
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("CRASH " + e);
-            }
-            finally
-            {
-                SetSynchronizationContext(previous);
+                var previous = Current;
+                SetSynchronizationContext(this);
+                try
+                {
+                    callback(state);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("CRASH " + e);
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
             }
         }
     }

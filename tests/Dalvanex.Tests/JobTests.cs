@@ -79,7 +79,7 @@ namespace Dalvanex.Tests
             Tap(home, "GdGoogle");
             var admin = await Showing<Admin>();
             await Until(() => HeaderName(admin).Text == "Gina Google");
-            Assert.True(Find<View>(admin, "GdNorole").IsVisible);
+            await Until(() => Find<View>(admin, "GdNorole").IsVisible);
         }
 
         [Fact]
@@ -98,7 +98,7 @@ namespace Dalvanex.Tests
             Click(profile, "btnDalvanex");
             var admin = await Showing<Admin>();
             await Until(() => HeaderName(admin).Text == "Frank Facebook");
-            Assert.Equal("Albany,New York", Header(admin).FindByName<Label>("LblCityName").Text);
+            await Until(() => Header(admin).FindByName<Label>("LblCityName").Text == "Albany,New York");
         }
 
         [Fact]

@@ -72,8 +72,8 @@ namespace Dalvanex.Tests
             var scan = await Showing<ScanLoyaltyRewards>();
             Type(scan, "TxtQRCode", "CUST-1001");
             var plus = Find<View>(scan, "GdPlush");
-            await Until(() => !plus.IsEnabled);
-            Assert.Equal(0.5, plus.Opacity);
+            await Until(() => plus.Opacity == 0.5);
+            Assert.False(plus.IsEnabled);
             Assert.False(Find<View>(scan, "GdMinus").IsEnabled);
             Click(scan, "BtnSubmit");
             await AlertShown("1 credit(s) added for Cathy Customer at Book Nook. Balance: 1 credit(s).");
