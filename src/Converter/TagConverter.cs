@@ -3,7 +3,7 @@ using System.Globalization;
 
 using Xamarin.Forms;
 
-namespace Dalvanex.Covnverter
+namespace Dalvanex.Converter
 {
     public class TagConverter : IValueConverter
     {
