@@ -21,7 +21,7 @@ namespace Dalvanex
             getdetail();
 		}
 
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         private async Task getdetail()
         {
             var t = await Helper.CheckuserLogin(Helper.userinfo);

@@ -9,7 +9,7 @@ namespace Dalvanex.Comman
 {
     public partial class ProfileHeader : UserControlView.UserControl
     {
-        private ModelUserLgoin Loguser;
+        private ModelUserLogin Loguser;
         public ProfileHeader()
         {
             InitializeComponent();

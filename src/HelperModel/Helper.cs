@@ -21,7 +21,7 @@ namespace Dalvanex.HelperModel
         public static  string Cancel = "Cancel";
         public static string NetworkError = "Network Error";
         public static string userinfo = "userinfo";
-        public static ModelUserLgoin LoguserDetail;
+        public static ModelUserLogin LoguserDetail;
         public static FaceBookUserDetail LoginFacebookUser { get; set; }
         public static GoogleUserDetails LoginGoogleUser { get; set; }
         public enum SocialMedia  { Google, Facebook, Twitter, Instagram };
@@ -132,10 +132,10 @@ namespace Dalvanex.HelperModel
         #endregion
 
 
-                static public async Task<ModelUserLgoin> getuserdetail()
+                static public async Task<ModelUserLogin> getuserdetail()
                 {
                         string Temp1 = await GetReadFileAsync(userinfo);
-                        return JsonConvert.DeserializeObject<ModelUserLgoin>(Temp1);
+                        return JsonConvert.DeserializeObject<ModelUserLogin>(Temp1);
                 }
          public async static Task<bool> CheckuserLogin(string flanme)
         {

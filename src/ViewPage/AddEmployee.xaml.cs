@@ -17,7 +17,7 @@ namespace Dalvanex.ViewPage
     public partial class AddEmployee : ContentPage
     {
         HttpClient client;
-        Dalvanex.Model.ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         public AddEmployee()
         {
             InitializeComponent();

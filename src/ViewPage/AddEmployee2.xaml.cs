@@ -23,7 +23,7 @@ namespace Dalvanex.ViewPage
     public partial class AddEmployee2 : ContentPage
     {
         HttpClient client;
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         Dictionary<string, string> EmployeeDetail;
         List<Model_Business> BusinessList = new List<Model_Business>();
         List<Model_UserRole> RoleList = new List<Model_UserRole>();

@@ -20,7 +20,7 @@ namespace Dalvanex.ViewPage
         /// </summary>
         private HttpClient client;
 
-        Model.ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
 
         public Admin()
         {

@@ -18,7 +18,7 @@ namespace Dalvanex.ViewPage
     public partial class Conformation : ContentPage
     {
         HttpClient client;
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         public Conformation()
         {
             InitializeComponent();
@@ -134,7 +134,7 @@ namespace Dalvanex.ViewPage
 
                             // The Result is written to userinfo as received. No Token header is
                             // read here, so the stored details carry whatever Result holds.
-                            var UserResult = JsonConvert.DeserializeObject<ModelUserLgoin>(jsonResponse.SelectToken("Result").ToString());
+                            var UserResult = JsonConvert.DeserializeObject<ModelUserLogin>(jsonResponse.SelectToken("Result").ToString());
                             await Helper.CreateFileAsync(Helper.userinfo, jsonResponse.SelectToken("Result").ToString());
                             if (UserResult.Confirmed)
                             {

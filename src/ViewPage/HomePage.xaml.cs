@@ -82,7 +82,7 @@ namespace Dalvanex.ViewPage
                         Default_Res.Message = (string)jsonResponse.SelectToken("Message");
                         if (Default_Res.Status == Helper.SuccesStatus)
                         {
-                             var UserResult = JsonConvert.DeserializeObject<ModelUserLgoin>(jsonResponse.SelectToken("Result").ToString());
+                             var UserResult = JsonConvert.DeserializeObject<ModelUserLogin>(jsonResponse.SelectToken("Result").ToString());
                             // GetValues throws if the response has no Token header. The inner
                             // catch then shows that, and nothing is saved.
                             UserResult.Token=response.Headers.GetValues("Token").FirstOrDefault();

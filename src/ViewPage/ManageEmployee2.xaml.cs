@@ -22,7 +22,7 @@ namespace Dalvanex.ViewPage
     {
         List<string> lststr = new List<string>();
         HttpClient client;
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
 
         int BusinessId;
 

@@ -19,7 +19,7 @@ namespace Dalvanex.ViewPage
     public partial class ManageEmployees : ContentPage
     {
         HttpClient client;
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         ObservableCollection<Model_Business> BusinessCollection = new ObservableCollection<Model_Business>();
 
         public ManageEmployees()

@@ -20,7 +20,7 @@ namespace Dalvanex.ViewPage
     public partial class MyBussiness : ContentPage
     {
         HttpClient client;
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         ObservableCollection<Model_Business> BusinessCollection = new ObservableCollection<Model_Business>();
         int pagesize = 10;
         int PageNumber = 1;

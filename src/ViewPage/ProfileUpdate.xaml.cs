@@ -24,7 +24,7 @@ namespace Dalvanex.ViewPage
         /// and are never duplicated on one client.
         /// </summary>
         HttpClient client;
-        ModelUserLgoin Loguser = null;
+        ModelUserLogin Loguser = null;
 
         /// <summary>
         /// Filled nowhere in this page; the city is read straight from TxtCity.
@@ -179,7 +179,7 @@ namespace Dalvanex.ViewPage
 
                         if (Default_Res.Status == Helper.SuccesStatus)
                         {
-                            ModelUserLgoin UserResult = JsonConvert.DeserializeObject<ModelUserLgoin>(jToken.SelectToken("Result").ToString());
+                            ModelUserLogin UserResult = JsonConvert.DeserializeObject<ModelUserLogin>(jToken.SelectToken("Result").ToString());
 
                             // The stored user is written before the Confirmed check, so an
                             // unconfirmed account is saved too but the page stays open.

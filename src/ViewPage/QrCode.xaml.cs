@@ -19,7 +19,7 @@ namespace Dalvanex.ViewPage
         /// which is only known after loading.
         /// </summary>
         HttpClient client;
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         public QrCode()
         {
             InitializeComponent();

@@ -22,7 +22,7 @@ namespace Dalvanex.ViewPage
         /// most recent one.
         /// </summary>
         HttpClient client;
-        ModelUserLgoin Loguser;
+        ModelUserLogin Loguser;
         /// <summary>
         /// Overwritten from TxtCredit when the page loads, and then by every change of the count.
         /// LoyaltySubmit sends this value, not CreDitCurrentVal.

@@ -104,7 +104,7 @@ namespace Dalvanex.ViewPage
                         Default_Res.Message = (string)id.SelectToken("Message");
                         if (Default_Res.Status == Helper.SuccesStatus)
                         {
-                            var UserResult = JsonConvert.DeserializeObject<ModelUserLgoin>(id.SelectToken("Result").ToString());
+                            var UserResult = JsonConvert.DeserializeObject<ModelUserLogin>(id.SelectToken("Result").ToString());
                             await Helper.CreateFileAsync(Helper.userinfo, id.SelectToken("Result").ToString());
                             if (UserResult.Confirmed)
                             {

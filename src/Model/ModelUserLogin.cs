@@ -1,7 +1,7 @@
 namespace Dalvanex.Model
 {
     /// <summary>The signed-in user, as the web service answers it and as the "userinfo" file stores it.</summary>
-    public class ModelUserLgoin
+    public class ModelUserLogin
     {
         public string FirstName { get; set; }
         public string LastName { get; set; }
