@@ -49,7 +49,7 @@ namespace Dalvanex.Comman
 
         #region Property Definition
 
-        /// <summary>Wheather backIcon is shown</summary>
+        /// <summary>Whether the back icon is shown</summary>
         public bool BackDisplay 
         { 
             get { return BackSection.IsVisible; }

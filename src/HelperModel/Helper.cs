@@ -137,9 +137,9 @@ namespace Dalvanex.HelperModel
                         string Temp1 = await GetReadFileAsync(userinfo);
                         return JsonConvert.DeserializeObject<ModelUserLogin>(Temp1);
                 }
-         public async static Task<bool> CheckuserLogin(string flanme)
+         public async static Task<bool> CheckuserLogin(string fileName)
         {
-            return await Helper.CheckFileExist(flanme);
+            return await Helper.CheckFileExist(fileName);
         }
 
 

@@ -29,9 +29,9 @@ namespace Dalvanex.Renderer
             // Tap support is wired on layout rather than in the constructor, so a Tapped
             // subscriber added after construction is still seen.
             this.LayoutChanged += PrinolorGrid_LayoutChanged;
-            var pinchGesrecognize = new PinchGestureRecognizer();
-            pinchGesrecognize.PinchUpdated += PinchGesrecognize_PinchUpdated;
-            this.GestureRecognizers.Add(pinchGesrecognize);
+            var pinchGesRecognize = new PinchGestureRecognizer();
+            pinchGesRecognize.PinchUpdated += PinchGesRecognize_PinchUpdated;
+            this.GestureRecognizers.Add(pinchGesRecognize);
         }
 
         /// <summary>The recognizer that raises Tapped, once a layout pass has added it.</summary>
@@ -42,7 +42,7 @@ namespace Dalvanex.Renderer
             // No recognizer is added while Tapped has no subscribers, and only one is ever added.
             if (Tapped != null)
             {
-                var tapCount = new TapGestureRecognizer();
+                var tapGesRecognize = new TapGestureRecognizer();
                 if (this.GestureRecognizers.Count > 0)
                 {
                     foreach (var item in this.GestureRecognizers)
@@ -53,9 +53,9 @@ namespace Dalvanex.Renderer
                         }
                     }
                 }
-                tapCount.Tapped += OnGdTapped;
-                addedTap = tapCount;
-                this.GestureRecognizers.Add(tapCount);
+                tapGesRecognize.Tapped += OnGdTapped;
+                addedTap = tapGesRecognize;
+                this.GestureRecognizers.Add(tapGesRecognize);
             }
         }
 
@@ -76,7 +76,7 @@ namespace Dalvanex.Renderer
                 handler(this, args);
             }
         }
-        void PinchGesrecognize_PinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
+        void PinchGesRecognize_PinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
         {
             var handler = Pinched;
             if (handler != null)

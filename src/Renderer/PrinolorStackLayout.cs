@@ -18,15 +18,15 @@ namespace Dalvanex.Renderer
             // Spacing is zeroed so children sit flush. Setting Spacing after construction restores
             // gaps.
             this.Spacing = 0;
-            var tapGesRecongnize = new TapGestureRecognizer();
-            tapGesRecongnize.Tapped += OnGdTapped;
-            this.GestureRecognizers.Add(tapGesRecongnize);
-            var pinchGesrecognize = new PinchGestureRecognizer();
-            pinchGesrecognize.PinchUpdated += PinchGesrecognize_PinchUpdated;
-            this.GestureRecognizers.Add(pinchGesrecognize);
+            var tapGesRecognize = new TapGestureRecognizer();
+            tapGesRecognize.Tapped += OnGdTapped;
+            this.GestureRecognizers.Add(tapGesRecognize);
+            var pinchGesRecognize = new PinchGestureRecognizer();
+            pinchGesRecognize.PinchUpdated += PinchGesRecognize_PinchUpdated;
+            this.GestureRecognizers.Add(pinchGesRecognize);
         }
 
-        void TapGesRecongnize_Tapped(object sender, EventArgs e)
+        void TapGesRecognize_Tapped(object sender, EventArgs e)
         {
         }
 
@@ -43,7 +43,7 @@ namespace Dalvanex.Renderer
                 handler(this, args);
             }
         }
-        void PinchGesrecognize_PinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
+        void PinchGesRecognize_PinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
         {
             var handler = Pinched;
             if (handler != null)

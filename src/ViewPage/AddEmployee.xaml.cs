@@ -45,7 +45,7 @@ namespace Dalvanex.ViewPage
             TxtQRCode.Text = scn;
             TxtQRCode.TextColor = Color.Black;
         }
-        async Task VerfiyQrCode()
+        async Task VerifyQrCode()
         {
             // Each verify builds a new client and sets the auth, security key, version and user
             // token headers on it.
@@ -106,7 +106,7 @@ namespace Dalvanex.ViewPage
             // Empty text gets a prompt instead of a request; whitespace alone is still sent.
             if (!string.IsNullOrEmpty(TxtQRCode.Text))
             {
-                await VerfiyQrCode();
+                await VerifyQrCode();
             }
             else
             {

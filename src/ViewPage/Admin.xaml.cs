@@ -61,29 +61,29 @@ namespace Dalvanex.ViewPage
 
                     string result = await response.Content.ReadAsStringAsync();
                     Helper.PrintLog(result, Helper.WS_userrole, "Response");
-                    var RestultToken = JToken.Parse(result);
+                    var ResultToken = JToken.Parse(result);
                     var Default_Res = new Model_Default();
                     // These casts throw if the field is missing or null. The exception is caught
                     // and shown below, and the grids keep their current visibility.
-                    Default_Res.Status = (bool)RestultToken.SelectToken("Status");
-                    Default_Res.StatusCode = (int)RestultToken.SelectToken("StatusCode");
-                    Default_Res.Message = (string)RestultToken.SelectToken("Message");
+                    Default_Res.Status = (bool)ResultToken.SelectToken("Status");
+                    Default_Res.StatusCode = (int)ResultToken.SelectToken("StatusCode");
+                    Default_Res.Message = (string)ResultToken.SelectToken("Message");
 
                     if (Default_Res.Status == Helper.SuccesStatus)
                     {
                         // Result is read only when Status matches the success value. Otherwise the
                         // server's Message is shown instead.
-                        var Ressult = JsonConvert.DeserializeObject<Model_UserRole>(RestultToken.SelectToken("Result").ToString());
+                        var UserRole = JsonConvert.DeserializeObject<Model_UserRole>(ResultToken.SelectToken("Result").ToString());
 
                         // RoleId 1 shows the admin grid and 2 shows the cashier grid. Any other
                         // value, including 0, shows the no-role grid. Exactly one grid is ever
                         // visible.
-                        if (Ressult.RoleId == 1)
+                        if (UserRole.RoleId == 1)
                         {
                             GdAdmin.IsVisible = true;
                             GdCashier.IsVisible = false;
                             GdNorole.IsVisible = false;
-                        }else if (Ressult.RoleId == 2) //cashier
+                        }else if (UserRole.RoleId == 2) //cashier
                         {
                             GdAdmin.IsVisible = false;
                             GdCashier.IsVisible = true;
@@ -171,11 +171,11 @@ namespace Dalvanex.ViewPage
                     {
                         string result = await response.Content.ReadAsStringAsync();
                         Helper.PrintLog(result, Helper.WS_user_logout, "Response");
-                        var RestultToken = JToken.Parse(result);
+                        var ResultToken = JToken.Parse(result);
                         var Default_Res = new Model_Default();
-                        Default_Res.Status = (bool)RestultToken.SelectToken("Status");
-                        Default_Res.StatusCode = (int)RestultToken.SelectToken("StatusCode");
-                        Default_Res.Message = (string)RestultToken.SelectToken("Message");
+                        Default_Res.Status = (bool)ResultToken.SelectToken("Status");
+                        Default_Res.StatusCode = (int)ResultToken.SelectToken("StatusCode");
+                        Default_Res.Message = (string)ResultToken.SelectToken("Message");
 
                         if (Default_Res.Status == Helper.SuccesStatus)
                         {

@@ -48,11 +48,11 @@ namespace Dalvanex.ViewPage
                 {
                     string result = await response.Content.ReadAsStringAsync();
                     Helper.PrintLog(result, Helper.WS_reset_Password, "Response");
-                    var RestultToken = JToken.Parse(result);
+                    var ResultToken = JToken.Parse(result);
                     var Default_Res = new Model_Default();
-                    Default_Res.Status = (bool)RestultToken.SelectToken("Status");
-                    Default_Res.StatusCode = (int)RestultToken.SelectToken("StatusCode");
-                    Default_Res.Message = (string)RestultToken.SelectToken("Message");
+                    Default_Res.Status = (bool)ResultToken.SelectToken("Status");
+                    Default_Res.StatusCode = (int)ResultToken.SelectToken("StatusCode");
+                    Default_Res.Message = (string)ResultToken.SelectToken("Message");
 
                     if (Default_Res.Status == Helper.SuccesStatus)
                     {

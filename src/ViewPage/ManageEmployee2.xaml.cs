@@ -26,7 +26,7 @@ namespace Dalvanex.ViewPage
 
         int BusinessId;
 
-        ObservableCollection<Model_Employee> EmployeeColletion = new ObservableCollection<Model_Employee>();
+        ObservableCollection<Model_Employee> EmployeeCollection = new ObservableCollection<Model_Employee>();
         int pagesize = 10;
         int PageNumber = 1;
         string orderBy = "name";
@@ -93,11 +93,11 @@ namespace Dalvanex.ViewPage
                         // Each page's entries are added to the one collection that Edit_tap and
                         // Delete_tap search.
                         var PageItems = JsonConvert.DeserializeObject<ObservableCollection<Model_Employee>>(jtokenResult.SelectToken("Items").ToString());
-                        foreach (var Employee in PageItems) EmployeeColletion.Add(Employee);
+                        foreach (var Employee in PageItems) EmployeeCollection.Add(Employee);
 
-                        // ItemsSource is pointed at EmployeeColletion so that later Add and Remove
+                        // ItemsSource is pointed at EmployeeCollection so that later Add and Remove
                         // calls on it update the visible list.
-                        LstEmployee.ItemsSource = EmployeeColletion;
+                        LstEmployee.ItemsSource = EmployeeCollection;
                         if (PageItems.Count == pagesize)
                         {
                             PageNumber++;
@@ -298,7 +298,7 @@ namespace Dalvanex.ViewPage
             string selEmpl = SelGrid.Tag.ToString();
             // First throws if no loaded employee has that Id, for example after the list was
             // reloaded or the entry removed.
-            Model_Employee SelEmployee = EmployeeColletion.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First();
+            Model_Employee SelEmployee = EmployeeCollection.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First();
 
             Dictionary<string, string> dicsendEmployee = new Dictionary<string, string>();
             dicsendEmployee.Add("EmployeeConsumerId", SelEmployee.EmployeeUserId.ToString());
@@ -319,14 +319,14 @@ namespace Dalvanex.ViewPage
             string selEmpl = SelGrid.Tag.ToString();
             // Here Ids are matched by string comparison with FirstOrDefault. A missing match
             // yields null, and the prompt line below then throws.
-            Model_Employee SelEmployee = EmployeeColletion.Where(s => s.Id.ToString().Equals(SelGrid.Tag.ToString())).FirstOrDefault();
+            Model_Employee SelEmployee = EmployeeCollection.Where(s => s.Id.ToString().Equals(SelGrid.Tag.ToString())).FirstOrDefault();
 
             bool answer = await DisplayAlert(Helper.AppTitle, "Are you sure want to delete your access for " + SelEmployee.EmployeeName + "'s access for " + SelEmployee.BusinessName + "?", "Yes", "Cancel");
             if (answer)
             {
                 // The entry is removed only when DeleteEmployee reports that the server deleted it.
                 if (await DeleteEmployee(Convert.ToInt32(selEmpl)))
-                    ((ObservableCollection<Model_Employee>)EmployeeColletion).Remove(EmployeeColletion.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First());
+                    ((ObservableCollection<Model_Employee>)EmployeeCollection).Remove(EmployeeCollection.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First());
             }
         }
     }

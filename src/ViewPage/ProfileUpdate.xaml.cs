@@ -45,14 +45,14 @@ namespace Dalvanex.ViewPage
             StatePicker.SelectedIndexChanged += StatePicker_SelectedIndexChanged;
             // Fire-and-forget: the constructor returns before Loguser is loaded or the picker is
             // filled.
-            getListCity();
+            getListState();
         }
 
         /// <summary>
         /// Loads the signed-in user, then fills StatePicker with state names in server order. A
         /// failure is shown, leaving the picker empty and Loguser possibly null.
         /// </summary>
-        async void getListCity()
+        async void getListState()
         {
             try
             {

@@ -25,13 +25,13 @@ namespace Dalvanex.ViewPage
         ModelUserLogin Loguser;
         /// <summary>
         /// Overwritten from TxtCredit when the page loads, and then by every change of the count.
-        /// LoyaltySubmit sends this value, not CreDitCurrentVal.
+        /// LoyaltySubmit sends this value, not CreditCurrentVal.
         /// </summary>
         int NoOfCredit = 10;
         /// <summary>
         /// The counter starts at 1 and goes back to 1 when a code that allows one credit is verified.
         /// </summary>
-        int CreDitCurrentVal = 1;
+        int CreditCurrentVal = 1;
         /// <summary>
         /// Gates plus, minus and submit. Only a successful scan response sets it true; a rejected,
         /// failed or cancelled check sets it false.
@@ -76,9 +76,9 @@ namespace Dalvanex.ViewPage
             {
                 // No upper bound is applied here; the server decides whether the count is
                 // acceptable.
-                CreDitCurrentVal = CreDitCurrentVal + 1;
-                TxtCredit.Text = Convert.ToString(CreDitCurrentVal);
-                NoOfCredit = CreDitCurrentVal;
+                CreditCurrentVal = CreditCurrentVal + 1;
+                TxtCredit.Text = Convert.ToString(CreditCurrentVal);
+                NoOfCredit = CreditCurrentVal;
             }
             else
             {
@@ -91,11 +91,11 @@ namespace Dalvanex.ViewPage
             if (QrVerify == true)
             {
                 // Keeps the count at 1 or more.
-                if (CreDitCurrentVal > 1)
+                if (CreditCurrentVal > 1)
                 {
-                    CreDitCurrentVal = CreDitCurrentVal - 1;
-                    TxtCredit.Text = Convert.ToString(CreDitCurrentVal);
-                    NoOfCredit = CreDitCurrentVal;
+                    CreditCurrentVal = CreditCurrentVal - 1;
+                    TxtCredit.Text = Convert.ToString(CreditCurrentVal);
+                    NoOfCredit = CreditCurrentVal;
                 }
 
             }
@@ -161,10 +161,10 @@ namespace Dalvanex.ViewPage
 
                         if (Default_Res.Status == true)
                         {
-                            var Tester_Detail = JsonConvert.DeserializeObject<Model_Scan_Layout>(ResponseResult.SelectToken("Result").ToString());
+                            var ScanLayout = JsonConvert.DeserializeObject<Model_Scan_Layout>(ResponseResult.SelectToken("Result").ToString());
                             // When multiple credits are not allowed, plus and minus are disabled
                             // and dimmed, and the count goes back to one.
-                            if(Tester_Detail.AllowMultipleCredit == true)
+                            if(ScanLayout.AllowMultipleCredit == true)
                             {
                                 GdPlush.IsEnabled = true;
                                 GdMinus.IsEnabled = true;
@@ -177,9 +177,9 @@ namespace Dalvanex.ViewPage
                                 GdMinus.IsEnabled = false;
                                 GdMinus.Opacity = 0.5;
                                 GdPlush.Opacity = 0.5;
-                                CreDitCurrentVal = 1;
-                                TxtCredit.Text = Convert.ToString(CreDitCurrentVal);
-                                NoOfCredit = CreDitCurrentVal;
+                                CreditCurrentVal = 1;
+                                TxtCredit.Text = Convert.ToString(CreditCurrentVal);
+                                NoOfCredit = CreditCurrentVal;
                             }
                             // Colours the submit button to show that it is now usable.
                             BtnSubmit.BackgroundColor= Color.FromHex("#FF176A9A");
