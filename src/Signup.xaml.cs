@@ -24,8 +24,7 @@ namespace Dalvanex
         ModelUserLogin Loguser;
         private async Task getdetail()
         {
-            var t = await Helper.CheckuserLogin(Helper.userinfo);
-            if(t)
+            if (await Helper.CheckuserLogin(Helper.userinfo))
             {
                 Loguser = await Helper.getuserdetail();
                 // Confirmed users get the admin page, others the confirmation page; users not

@@ -22,9 +22,7 @@ namespace Dalvanex.Comman
         {
             if (Helper.LoguserDetail == null)
             {
-
-                var Temp = await Helper.getuserdetail();
-                Helper.LoguserDetail = Temp;
+                Helper.LoguserDetail = await Helper.getuserdetail();
             }
             LblUserName.Text = Helper.LoguserDetail.FirstName + " " + Helper.LoguserDetail.LastName;
             LblCityName.Text = Helper.LoguserDetail.CityName + "," + Helper.LoguserDetail.StateName;

@@ -45,16 +45,9 @@ namespace Dalvanex.HelperModel
         #region Save
         public async static Task CreateFileAsync(string FileName, string Data)
         {
-            try
-            {
-                IFolder folder = await rootFolder.CreateFolderAsync("Temp", CreationCollisionOption.OpenIfExists);
-                IFile file = await folder.CreateFileAsync(FileName, CreationCollisionOption.ReplaceExisting);
-                await file.WriteAllTextAsync(Data);
-            }
-            catch (Exception error)
-            {
-                throw;
-            }
+            IFolder folder = await rootFolder.CreateFolderAsync("Temp", CreationCollisionOption.OpenIfExists);
+            IFile file = await folder.CreateFileAsync(FileName, CreationCollisionOption.ReplaceExisting);
+            await file.WriteAllTextAsync(Data);
         }
         public async static Task CreateFileAsync(string FolderName, string FileName, string Data)
         {
@@ -70,15 +63,13 @@ namespace Dalvanex.HelperModel
         {
             IFolder folder1 = await rootFolder.GetFolderAsync("Temp");
             IFile file = await folder1.GetFileAsync(FileName);
-            string myfile = await file.ReadAllTextAsync();
-            return myfile;
+            return await file.ReadAllTextAsync();
         }
         public async static Task<string> GetReadFileAsync(string FolderName, string FileName)
         {
             IFolder folder1 = await rootFolder.GetFolderAsync(FolderName);
             IFile file = await folder1.GetFileAsync(FileName);
-            string myfile = await file.ReadAllTextAsync();
-            return myfile;
+            return await file.ReadAllTextAsync();
         }
 
         #endregion
@@ -134,8 +125,7 @@ namespace Dalvanex.HelperModel
 
                 static public async Task<ModelUserLogin> getuserdetail()
                 {
-                        string Temp1 = await GetReadFileAsync(userinfo);
-                        return JsonConvert.DeserializeObject<ModelUserLogin>(Temp1);
+                        return JsonConvert.DeserializeObject<ModelUserLogin>(await GetReadFileAsync(userinfo));
                 }
          public async static Task<bool> CheckuserLogin(string fileName)
         {
@@ -151,11 +141,7 @@ namespace Dalvanex.HelperModel
                 await rootFolder.CreateFolderAsync("Temp", CreationCollisionOption.ReplaceExisting);
             }
             var _folder = await rootFolder.GetFolderAsync("Temp");
-            var _file = await _folder.CheckExistsAsync(fileName);
-            if (_file == ExistenceCheckResult.FileExists)
-                return true;
-            else
-                return false;
+            return await _folder.CheckExistsAsync(fileName) == ExistenceCheckResult.FileExists;
         }
         public static string Ws_MainUrl = Environment.GetEnvironmentVariable("DALVANEX_API_URL") ?? "http://192.168.1.21:9114/api/";
         public static string WSState_all = Ws_MainUrl + "state/all";

@@ -40,9 +40,8 @@ namespace Dalvanex.ViewPage
         }
         async void GdQrScan_Tapped(System.Object sender, System.EventArgs e)
         {
-            var scn = await DependencyService.Get<IQrCodeScanningService>().ScanAsync();
             // The scan result replaces whatever was typed, even when it is null.
-            TxtQRCode.Text = scn;
+            TxtQRCode.Text = await DependencyService.Get<IQrCodeScanningService>().ScanAsync();
             TxtQRCode.TextColor = Color.Black;
         }
         async Task VerifyQrCode()
@@ -76,7 +75,7 @@ namespace Dalvanex.ViewPage
                     if(resultdata.Status)
                     {
                         // Code holds the employee id from the response's Result object, handed on to AddEmployee2.
-                        string Code= (string)JToken.Parse(results.SelectToken("Result").ToString()).SelectToken("EmployeeConsumerId");
+                        string Code= (string)results.SelectToken("Result").SelectToken("EmployeeConsumerId");
                         var dicsendEmployee = new System.Collections.Generic.Dictionary<string, string> { { "EmployeeConsumerId", Code }, { "Action", "Add" } };
                         await this.Navigation.PushModalAsync(new AddEmployee2(JsonConvert.SerializeObject(dicsendEmployee)), false);
                     }
@@ -96,7 +95,7 @@ namespace Dalvanex.ViewPage
             }
             catch (Exception ex)
             {
-                await this.DisplayAlert(Helper.AppTitle, ex.Message.ToString(), Helper.Ok);
+                await this.DisplayAlert(Helper.AppTitle, ex.Message, Helper.Ok);
             }
         }
 

@@ -73,7 +73,6 @@ namespace Dalvanex.ViewPage
                     if (response.IsSuccessStatusCode)
                     {
                         var serverresponse = await response.Content.ReadAsStringAsync();
-                        var headers = response.Headers;
                         Helper.PrintLog(serverresponse, Helper.WS_login, "Response");
                         var jsonResponse = JToken.Parse(serverresponse);
                         Model_Default Default_Res = new Model_Default();
@@ -89,8 +88,7 @@ namespace Dalvanex.ViewPage
 
                             // The result is re-serialized so the saved userinfo file includes the
                             // header token that later requests need.
-                            var jsonrespons = JsonConvert.SerializeObject(UserResult);
-                            await Helper.CreateFileAsync(Helper.userinfo, jsonrespons);
+                            await Helper.CreateFileAsync(Helper.userinfo, JsonConvert.SerializeObject(UserResult));
                             // The email form is hidden before the modal is pushed, so it is closed
                             // when this page shows again.
                             GdEmailLog.IsVisible = false;

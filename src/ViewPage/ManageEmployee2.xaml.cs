@@ -88,7 +88,7 @@ namespace Dalvanex.ViewPage
                     Default_Res.Message = (string)jresult.SelectToken("Message");
                     if (Default_Res.Status == true)
                     {
-                        JToken jtokenResult = JToken.Parse(jresult.SelectToken("Result").ToString());
+                        JToken jtokenResult = jresult.SelectToken("Result");
 
                         // Each page's entries are added to the one collection that Edit_tap and
                         // Delete_tap search.
@@ -197,7 +197,7 @@ namespace Dalvanex.ViewPage
                 HttpResponseMessage response = await client.PostAsync(new Uri(Helper.WS_update_employee), content);
 
                 // The logged payload is always an empty string, not the body that was posted.
-                Helper.PrintLog(Convert.ToString(""), Helper.WS_update_employee, Helper.EncodeContentType);
+                Helper.PrintLog(string.Empty, Helper.WS_update_employee, Helper.EncodeContentType);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -245,7 +245,7 @@ namespace Dalvanex.ViewPage
                 HttpResponseMessage response = await client.DeleteAsync(new Uri(url));
 
                 // The URL is logged after the request has completed, whatever its outcome.
-                Helper.PrintLog(Convert.ToString(url), Helper.EncodeContentType);
+                Helper.PrintLog(url, Helper.EncodeContentType);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -326,7 +326,7 @@ namespace Dalvanex.ViewPage
             {
                 // The entry is removed only when DeleteEmployee reports that the server deleted it.
                 if (await DeleteEmployee(Convert.ToInt32(selEmpl)))
-                    ((ObservableCollection<Model_Employee>)EmployeeCollection).Remove(EmployeeCollection.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First());
+                    EmployeeCollection.Remove(EmployeeCollection.Where(s => s.Id.Equals(Convert.ToInt32(selEmpl))).First());
             }
         }
     }

@@ -62,7 +62,7 @@ namespace Dalvanex.ViewPage
                     Default_Res.Message = (string)jresult.SelectToken("Message");
                     if (Default_Res.Status == Helper.SuccesStatus)
                     {
-                        JToken jtokenResult = JToken.Parse(jresult.SelectToken("Result").ToString());
+                        JToken jtokenResult = jresult.SelectToken("Result");
                         BusinessCollection = JsonConvert.DeserializeObject<ObservableCollection<Model_Business>>(jtokenResult.SelectToken("Items").ToString());
                         LstBusiness.ItemsSource = BusinessCollection;
                     }

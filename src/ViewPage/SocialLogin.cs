@@ -11,7 +11,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Dalvanex.HelperModel;
 namespace Dalvanex.ViewPage
 {
     public partial class SocialLogin : ContentPage
@@ -85,8 +84,7 @@ namespace Dalvanex.ViewPage
                         Helper.PrintLog(httpBody, Helper.WSGoogle_login, Helper.EncodeContentType);
                     }
 
-                    var json = await response.Content.ReadAsStringAsync();
-                    string Result = json;
+                    string Result = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
                         if (SelLoginType == Helper.SocialMedia.Facebook)
